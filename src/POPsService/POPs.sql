@@ -1,0 +1,1 @@
+CREATE TABLE Activation (Product_Key TEXT);
