@@ -89,7 +89,7 @@ namespace POPsServiceClient
 
         public async Task Connect()
         {
-            while (true)
+            do
             {
                 try
                 {
@@ -105,7 +105,7 @@ namespace POPsServiceClient
                     POPsService.POPsService.WriteLog(ex.ToString());
                 }
                 await Task.Delay(TimeSpan.FromSeconds(seconds));
-            }
+            } while (ReconnectAlways);
         }
 
         public void Close()
