@@ -55,14 +55,12 @@ namespace POPsServiceClient
             listener?.Stop();
         }
 
-        internal static void Answer(TcpClient client, CommandsReceiver commandsReceiver, string firstLine = null)
+        internal static void Answer(TcpClient client, CommandsReceiver commandsReceiver)
         {
             using (client)
             {
                 var reader = new StreamReader(client.GetStream());
                 var writer = new StreamWriter(client.GetStream()) { AutoFlush = true };
-                if (firstLine != null)
-                    writer.WriteLine(firstLine);
                 for (string line; (line = reader.ReadLine()) != null;)
                     writer.WriteLine(JsonConvert.SerializeObject(commandsReceiver.ProcessCommand(JsonConvert.DeserializeObject<Request>(line))));
             }
@@ -95,7 +93,8 @@ namespace POPsServiceClient
                 {
                     client = new TcpClient();
                     await client.ConnectAsync(endpoint.Address, endpoint.Port);
-                    await Task.Run(() => SocketManager.Answer(client, commandsReceiver, username));
+                    new StreamWriter(client.GetStream()) { AutoFlush = true }.WriteLine(username);
+                    await Task.Run(() => SocketManager.Answer(client, commandsReceiver));
                     throw new IOException("The relay closed the connection");
                 }
                 catch (Exception ex)
