@@ -135,22 +135,22 @@ namespace POPsService
 
         protected override void OnStop()
         {
-            Disconnnect();
+            Disconnect();
             base.OnStop();
         }
 
         protected override void OnShutdown()
         {
-            Disconnnect();
+            Disconnect();
             base.OnShutdown();
         }
 
         private void SystemEvents_SessionEnded(object sender, Microsoft.Win32.SessionEndedEventArgs e)
         {
-            Disconnnect();
+            Disconnect();
         }
 
-        private void Disconnnect()
+        private void Disconnect()
         {
             Task.Run(() =>
             {
