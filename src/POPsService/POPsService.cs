@@ -16,7 +16,7 @@ namespace POPsService
     {
         private readonly CommandsReceiver commandsReceiver = new CommandsReceiver();
         private FirebaseManager firebaseManager;
-        private POPsServiceClient.SignalRManager signalManager;
+        private SignalRManager signalManager;
         private SocketManager socketManager;
         private CNotifyAddrChange m_oNotifyAddrChange;
         private volatile bool firebasetaskRun = false;
@@ -114,7 +114,7 @@ namespace POPsService
                     await Task.Delay(TimeSpan.FromSeconds(30));
                 }
 
-                signalManager = new POPsServiceClient.SignalRManager(endpoint, GetUsername(),
+                signalManager = new SignalRManager(endpoint, GetUsername(),
                     30,
                     commandsReceiver);
 
@@ -145,7 +145,7 @@ namespace POPsService
             base.OnShutdown();
         }
 
-        private void SystemEvents_SessionEnded(object sender, Microsoft.Win32.SessionEndedEventArgs e)
+        private void SystemEvents_SessionEnded(object sender, SessionEndedEventArgs e)
         {
             Disconnect();
         }
